@@ -50,19 +50,16 @@ namespace Sage50USOrders
             string reference = "";
             if (fileList.Length > 0)
             {
-                // Paths are split on backslashes only, which assumes Windows paths from
-                // Directory.GetFiles.
-                string[] filestring = fileList[0].Split(new char[] {'\\'});
-                reference = filestring[filestring.Length - 1];
+                reference = Path.GetFileName(fileList[0]);
                 Console.WriteLine("Order file found: " + reference);
             }
             
 
-            string investigatedFolder = ordersFilesFolder + "\\FailedOrderImports";
-            string processedFolder = ordersFilesFolder + "\\SuccessfulOrderImports";
+            string investigatedFolder = Path.Combine(ordersFilesFolder, "FailedOrderImports");
+            string processedFolder = Path.Combine(ordersFilesFolder, "SuccessfulOrderImports");
             // The warning file name comes from the first order file found, because it is written
             // before any file is processed.
-            string outputFolderWarning = investigatedFolder + "\\" + reference + ".QueueMessage.txt";
+            string outputFolderWarning = Path.Combine(investigatedFolder, reference + ".QueueMessage.txt");
 
 
             PeachtreeSession peachtreeSession = new PeachtreeSession();
@@ -157,14 +154,13 @@ namespace Sage50USOrders
                      "{\"erp\":\"Sage50US\",\"serverTimeStamp\":\"" + System.DateTime.Now.ToString("o") + "\"}");
                 resultInfo.Add("companyName", peachtreeCompany);
 
-                string[] filestring = file.Split(new char[] {'\\'});
-                reference = filestring[filestring.Length - 1];
+                reference = Path.GetFileName(file);
                 // All output paths are built from the bare file name, so a rerun with the same
                 // file name overwrites its notes.
-                string investigatedDest = investigatedFolder + "\\" + reference;
-                string investigatedDestError = investigatedFolder + "\\" + reference + "Error.txt";
-                string processedDestResults = processedFolder + "\\" + reference + "Results.txt";
-                string processedDest = processedFolder + "\\" + reference;
+                string investigatedDest = Path.Combine(investigatedFolder, reference);
+                string investigatedDestError = Path.Combine(investigatedFolder, reference + "Error.txt");
+                string processedDestResults = Path.Combine(processedFolder, reference + "Results.txt");
+                string processedDest = Path.Combine(processedFolder, reference);
 
                 //OutputFile is a datatable that will be built from the csv file.
                 DataTable OutputFile = new DataTable();
