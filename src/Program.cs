@@ -185,9 +185,8 @@ namespace Sage50USOrders
                     }
 
                     // The account list is loaded at most once per run, and only when a file has
-                    // this exact column name. Until then, the account loop in AddSalesOrderLine
-                    // finds no entries.
-                    if (OutputFile.Columns.Contains("Line-AccountReference")) {
+                    // the column that the lines read their accounts from.
+                    if (OutputFile.Columns.Contains("Line-AccountReferenceDescription")) {
                         if (!accountsLoaded) {
                             accounts.Load();
                             accountsLoaded = true;
@@ -487,9 +486,9 @@ namespace Sage50USOrders
             // An empty or non-numeric quantity throws a FormatException, and the whole file then
             // fails through the outer catch.
             line.Quantity = decimal.Parse(quantity);
-            // When a column is absent, callers pass an empty string, never null, so this lookup
-            // always runs. An empty ID has to match an item whose ID is empty, or the line throws.
-            if (item_id != null)
+            // When a column is absent, callers pass an empty string, never null, so a line with
+            // no item skips the lookup, as the account and price checks below do.
+            if (item_id != "")
             {
                 bool productfound = false;
                 for (int i = 0; i < items.Count; i++)
