@@ -84,6 +84,11 @@ namespace Sage50USOrders.Tests
             return JObject.Parse(File.ReadAllText(CompanyFile));
         }
 
+        void EditCompany(string from, string to)
+        {
+            File.WriteAllText(CompanyFile, File.ReadAllText(CompanyFile).Replace(from, to));
+        }
+
         static JObject Note(string path)
         {
             return JObject.Parse(File.ReadAllText(path));
@@ -93,7 +98,7 @@ namespace Sage50USOrders.Tests
         void Grant()
         {
             Assert.Equal(1, Run().Item1);
-            File.WriteAllText(CompanyFile, File.ReadAllText(CompanyFile).Replace("\"Pending\"", "\"Allow\""));
+            EditCompany("\"Pending\"", "\"Allow\"");
         }
 
         [Fact]
@@ -119,7 +124,7 @@ namespace Sage50USOrders.Tests
         [Fact]
         public void UnknownCompanyIsReportedWithTheAvailableOnes()
         {
-            File.WriteAllText(CompanyFile, File.ReadAllText(CompanyFile).Replace(CompanyName, "Other Co"));
+            EditCompany(CompanyName, "Other Co");
             WriteOrder("1", Order("C100", "SO-1"));
             Assert.Equal(1, Run().Item1);
             JObject note = Note(Path.Combine(Failed, "Exported order-1.csv.QueueMessage.txt"));
@@ -137,7 +142,7 @@ namespace Sage50USOrders.Tests
             Assert.Contains("Pending", (string)Note(Path.Combine(Failed, "Exported order-1.csv.QueueMessage.txt"))["responseMessage"]);
             Assert.Empty(Company()["SalesOrders"]);
 
-            File.WriteAllText(CompanyFile, File.ReadAllText(CompanyFile).Replace("\"Pending\"", "\"Allow\""));
+            EditCompany("\"Pending\"", "\"Allow\"");
             Assert.Equal(0, Run().Item1);
             Assert.True(File.Exists(Path.Combine(Succeeded, "Exported order-1.csv")));
         }
