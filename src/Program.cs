@@ -57,6 +57,9 @@ namespace Sage50USOrders
 
             string investigatedFolder = Path.Combine(ordersFilesFolder, "FailedOrderImports");
             string processedFolder = Path.Combine(ordersFilesFolder, "SuccessfulOrderImports");
+            // On a first run the two result subfolders may not exist yet.
+            Directory.CreateDirectory(investigatedFolder);
+            Directory.CreateDirectory(processedFolder);
             // The warning file name comes from the first order file found, because it is written
             // before any file is processed.
             string outputFolderWarning = Path.Combine(investigatedFolder, reference + ".QueueMessage.txt");

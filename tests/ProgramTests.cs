@@ -136,6 +136,9 @@ namespace Sage50USOrders.Tests
         [Fact]
         public void AccessIsRequestedThenImportsOnceGranted()
         {
+            // A first run, on an order folder without its two result subfolders.
+            Directory.Delete(Failed);
+            Directory.Delete(Succeeded);
             WriteOrder("1", Order("C100", "SO-1"));
             Assert.Equal(1, Run().Item1);
             Assert.Equal("Pending", (string)Company()["Access"]["YOUR_SAGE_APPLICATION_KEY"]);
