@@ -408,9 +408,8 @@ namespace Sage50USOrders
 
                             // A ValidationException is rethrown as a plain Exception, and a
                             // sibling catch clause does not see it, so it reaches the outer catch
-                            // and an Error.txt note is written. Any other save failure is caught
-                            // below and only logged. The file then stays in FailedOrderImports
-                            // with no error note.
+                            // and an Error.txt note is written. Any other save or move failure is
+                            // logged below and rethrown to that catch too.
                             try
                             {
                                 newOrder.Save();
@@ -444,6 +443,7 @@ namespace Sage50USOrders
                                 
                                 Console.WriteLine("Something went wrong: " + innerException.ToString());
                                 Console.WriteLine("Reference:" + newOrder.ReferenceNumber);
+                                throw;
                             }
 
                             // Stop after the first customer whose ID matches. customerFound then
