@@ -491,6 +491,7 @@ namespace Sage50USOrders
             line.Quantity = decimal.Parse(quantity);
             // When a column is absent, callers pass an empty string, never null, so a line with
             // no item skips the lookup, as the account and price checks below do.
+            line.Description = lineDescription;
             if (item_id != "")
             {
                 bool productfound = false;

@@ -183,7 +183,7 @@ namespace Sage50USOrders.Tests
                 "3|HAM-01|Hammers||2.5|7.5",
                 "2|NAIL-02|Box of nails||1.1|2.2",
                 "4|SAW-03|Saws||7.99|31.96",
-                "1|||40500|15|15"
+                "1||Delivery|40500|15|15"
             }, lines);
 
             foreach (var (file, reference) in new[] { ("1", "SO-1"), ("2", "SO-2") })
