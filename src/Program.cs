@@ -102,6 +102,7 @@ namespace Sage50USOrders
                 string text = JsonConvert.SerializeObject(resultInfo, Formatting.Indented);
                 File.WriteAllText(outputFolderWarning, text);
                 Console.WriteLine();
+                peachtreeSession.End();
                 Environment.Exit(1);
             }
 
@@ -129,6 +130,7 @@ namespace Sage50USOrders
                 File.WriteAllText(outputFolderWarning, text);
 
                 Console.WriteLine();
+                peachtreeSession.End();
                 Environment.Exit(1);
             }
 
@@ -471,6 +473,8 @@ namespace Sage50USOrders
                 }
                 
             }
+            peachtreeCompanyInstance.Close();
+            peachtreeSession.End();
             Console.WriteLine("Completed at " + DateTime.Now.ToString("o"));
 
             return;

@@ -25,6 +25,12 @@ namespace Sage.Peachtree.API
             this.applicationKey = applicationKey;
         }
 
+        // After this, the key no longer reaches any company.
+        public void End()
+        {
+            applicationKey = null;
+        }
+
         // The companies are the *.json files in the folder that STUB_COMPANIES_FOLDER names.
         public List<CompanyIdentifier> CompanyList()
         {
@@ -115,5 +121,10 @@ namespace Sage.Peachtree.API
         }
 
         public CompanyFactories Factories { get; }
+
+        // The stand-in holds no lock on the company file, so there is nothing to release.
+        public void Close()
+        {
+        }
     }
 }
