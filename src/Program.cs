@@ -495,7 +495,6 @@ namespace Sage50USOrders
             line.Quantity = decimal.Parse(quantity);
             // When a column is absent, callers pass an empty string, never null, so a line with
             // no item skips the lookup, as the account and price checks below do.
-            line.Description = lineDescription;
             if (item_id != "")
             {
                 bool productfound = false;
@@ -523,6 +522,10 @@ namespace Sage50USOrders
                 {
                     throw new KeyNotFoundException("Product not found: " + item_id);
                 }
+            }
+            else
+            {
+                line.Description = lineDescription;
             }
 
             // Accounts are matched on Description, not ID. The loop does not break, so when
