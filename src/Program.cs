@@ -198,7 +198,6 @@ namespace Sage50USOrders
                         }
                     }
 
-                    System.Data.DataColumnCollection columns = OutputFile.Columns;
                     if (!OutputFile.Columns.Contains("Header-CustomerID")) {
                         throw new KeyNotFoundException("Required Key not found: Header-CustomerID");
                     }
@@ -211,11 +210,10 @@ namespace Sage50USOrders
 
                         if (customerNumberSAGE == customerfromsage.ID) {
                             customerFound = true;
-                            var CustomerToUse = customerfromsage;
-                            Console.WriteLine("Customer Found: " + CustomerToUse.ID.ToString());
+                            Console.WriteLine("Customer Found: " + customerfromsage.ID);
 
                             SalesOrder newOrder = peachtreeCompanyInstance.Factories.SalesOrderFactory.Create();
-                            newOrder.CustomerReference = CustomerToUse.Key;
+                            newOrder.CustomerReference = customerfromsage.Key;
                             if (OutputFile.Columns.Contains("Header-ReferenceNumber")) {
                                 newOrder.ReferenceNumber = OutputFile.Rows[0]["Header-ReferenceNumber"].ToString();
                             }
@@ -487,8 +485,7 @@ namespace Sage50USOrders
         public static SalesOrder AddSalesOrderLine(SalesOrder salesOrder, string quantity, string item_id
                                                     , string accountReferenceDescription, string unitPrice, string lineDescription
                                                     , Company company, InventoryItemList items, AccountList accounts){
-            var order = salesOrder;
-            var line = order.AddLine();
+            var line = salesOrder.AddLine();
 
             // An empty or non-numeric quantity throws a FormatException, and the whole file then
             // fails through the outer catch.
@@ -559,7 +556,7 @@ namespace Sage50USOrders
                 line.Amount = line.CalculateAmount(decimal.Parse(quantity), decimal.Parse(unitPrice));
             }
 
-            return order;
+            return salesOrder;
         }
     }
 }
