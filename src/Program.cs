@@ -156,7 +156,7 @@ namespace Sage50USOrders
                 // A new dictionary is made per file so the Add calls below never meet keys left
                 // over from the previous file.
                 resultInfo = System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, string>>(
-                     "{\"erp\":\"Sage50US\",\"serverTimeStamp\":\"" + System.DateTime.Now.ToString("o") + "\"}");
+                     "{\"erp\":\"Sage50US\",\"serverTimeStamp\":\"" + DateTime.Now.ToString("o") + "\"}");
                 resultInfo.Add("companyName", peachtreeCompany);
 
                 reference = Path.GetFileName(file);
