@@ -28,8 +28,7 @@ namespace Sage50USOrders.Tests
 
         public ProgramTests()
         {
-            Directory.CreateDirectory(Failed);
-            Directory.CreateDirectory(Succeeded);
+            Directory.CreateDirectory(Orders);
             Directory.CreateDirectory(Path.GetDirectoryName(CompanyFile));
             File.Copy(Metadata("SampleCompany"), CompanyFile);
         }
@@ -136,9 +135,6 @@ namespace Sage50USOrders.Tests
         [Fact]
         public void AccessIsRequestedThenImportsOnceGranted()
         {
-            // A first run, on an order folder without its two result subfolders.
-            Directory.Delete(Failed);
-            Directory.Delete(Succeeded);
             WriteOrder("1", Order("C100", "SO-1"));
             Assert.Equal(1, Run().Item1);
             Assert.Equal("Pending", (string)Company()["Access"]["YOUR_SAGE_APPLICATION_KEY"]);
